@@ -30,6 +30,19 @@ namespace EvreLor
             InitializeComponent();
         }
 
+        //No argument: run as the service. A settings XML path: save it as the service's settings, then exit.
+        static void Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                ServiceBase.Run(new EvreLor());
+                return;
+            }
+            VaultServiceConfig objConfigMgr = new VaultServiceConfig();
+            objConfigMgr.SetXML(System.IO.File.ReadAllText(args[0]));
+            objConfigMgr.SaveConfigurations();
+        }
+
         protected override void OnStart(string[] args)
         {
             StartThread();
@@ -317,7 +330,7 @@ namespace EvreLor
 
                         UBODataManager.UBOSecuredData objDataToInsert = null;
 
-                        if (string.IsNullOrEmpty(objRecord.strQuatefenStatus) || !objRecord.strQuatefenStatus.Equals("Error"))
+                        if (string.IsNullOrEmpty(objRecord.strGalaxkeyStatus) || !objRecord.strGalaxkeyStatus.Equals("Error"))
                         {
                             string strSecuredData = uboDBMgr.fnSecureRecord(lstRecords[i]);
 
@@ -327,7 +340,7 @@ namespace EvreLor
                                 Guid guidQuatefenID = Guid.NewGuid();
                                 string strQuatefenID = guidQuatefenID.ToString();
 
-                                objDataToInsert.QuatefenID = strQuatefenID;
+                                objDataToInsert.GalaxkeyID = strQuatefenID;
                                 objDataToInsert.Name = objRecord.strGivenName + " " + objRecord.strFamilyName;
                                 objDataToInsert.SFID = objRecord.strSFID;
                                 objDataToInsert.SecuredData = strSecuredData;

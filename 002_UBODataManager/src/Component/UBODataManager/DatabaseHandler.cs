@@ -1,4 +1,3 @@
-using Galaxkey_Core.handlers;
 
 namespace UBODataManager
 {

@@ -2094,6 +2094,7 @@ namespace UBODataManager
                     string ProcessedRecords = "0";
                     string AllRecords = "0";
                     string ErrorRecords = "0";
+                    string InsertedRecords = "0";
                     using (System.Data.SqlClient.SqlCommand objCommand = new System.Data.SqlClient.SqlCommand("select count(*) as total_records, "
                                                                                                            + "(SELECT Count(*) FROM UBO_data WHERE galaxystatus = 'Error' and convert(varchar(10), SR_Last_Modified, 102) = (Convert(varchar(10), GetDate(), 102))) as error_records, "
                                                                                                            + "(SELECT Count(*) FROM UBO_data WHERE galaxystatus = 'Processed' and convert(varchar(10), SR_Last_Modified, 102) = (Convert(varchar(10), GetDate(), 102))) as processed_records, "
@@ -2121,7 +2122,7 @@ namespace UBODataManager
                                     }
                                     if (objReader["inserted_records"] != System.DBNull.Value)
                                     {
-                                        string InsertedRecords = objReader["inserted_records"].ToString();
+                                        InsertedRecords = objReader["inserted_records"].ToString();
                                     }
 
                                 }
@@ -2129,6 +2130,7 @@ namespace UBODataManager
                                 string sXML = "<gwp><parameters>" + "<total_records>" + AllRecords + "</total_records>"
                                                                    + "<error_records>" + ErrorRecords + "</error_records>"
                                                                    + "<processed_records>" + ProcessedRecords + "</processed_records>"
+                                                                   + "<inserted_records>" + InsertedRecords + "</inserted_records>"
                                                                    + "</parameters></gwp>";
                                 nCount = sXML;
                             }
@@ -2760,6 +2762,11 @@ namespace UBODataManager
                                         {
 
                                             uboConfig.setXML_New(strConfigPlain);
+                                        }
+                                        if (uboConfig.lstUBOConfig.Count > 0)
+                                        {
+                                            uboConfig.UserOneIdentity = uboConfig.lstUBOConfig[0].clsObjRequester.RequesterEmail;
+                                            uboConfig.UserTwoIdentity = string.Join(",", uboConfig.lstUBOConfig[0].objApprover.Select(x => x.ApproverEmail).Distinct());
                                         }
                                     }
 

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Runtime.Serialization.Json;
 using ExcelDataReader;
-using QuatefenCore;
 
 
 using System.Web;
@@ -44,9 +43,9 @@ namespace UBODataManager
         public string strEmiratesStateProvince = "";
         public string strPostCode = "";
         public string strAmendment = "";
-        public string strQuatefenID = "";
-        public string strQuatefenRemarks = "";
-        public string strQuatefenStatus = "";
+        public string strGalaxkeyID = "";
+        public string strGalaxkeyRemarks = "";
+        public string strGalaxkeyStatus = "";
         public string strBenefits = "";
         public string strShareholderName = "";
         public string strServiceRequestNo = "";
@@ -65,7 +64,7 @@ namespace UBODataManager
         public string strWealth_Source_country = "";
         public string strEntity_type = "";
         public string strRegulator_name = "";
-        public string strIS_DIFC_Entity = "";
+        public string strIS_SYVETIA_Entity = "";
         public string strEntity_Name = "";
         public string strPO_Postcode = "";
         public string strFund_orgin = "";
@@ -151,9 +150,9 @@ namespace UBODataManager
                                             new XElement("emiratessp", this.strEmiratesStateProvince),
                                             new XElement("postcode", this.strPostCode),
                                             new XElement("amendment", this.strAmendment),
-                                            new XElement("quatefenid", this.strQuatefenID),
-                                            new XElement("quatefenremarks", this.strQuatefenRemarks),
-                                            new XElement("quatefenstatus", this.strQuatefenStatus),
+                                            new XElement("quatefenid", this.strGalaxkeyID),
+                                            new XElement("quatefenremarks", this.strGalaxkeyRemarks),
+                                            new XElement("quatefenstatus", this.strGalaxkeyStatus),
                                             new XElement("benefits", this.strBenefits),
                                             new XElement("shareholder", this.strShareholderName),
                                             new XElement("servicerequestno", this.strServiceRequestNo),
@@ -171,7 +170,7 @@ namespace UBODataManager
                                             new XElement("wealth_source_country", strWealth_Source_country),
                                             new XElement("entity_type", strEntity_type),
                                             new XElement("regulator_name", strRegulator_name),
-                                            new XElement("is_difc_entity", strIS_DIFC_Entity),
+                                            new XElement("is_difc_entity", strIS_SYVETIA_Entity),
                                             new XElement("entity_name", strEntity_Name),
                                             new XElement("po_postcode", strPO_Postcode),
                                             new XElement("fund_orgin", strFund_orgin),
@@ -379,7 +378,7 @@ namespace UBODataManager
                 result += "\"" + this.strWealth_Source_country + "\",";
                 result += "\"" + this.strEntity_type + "\",";
                 result += "\"" + this.strRegulator_name + "\",";
-                result += "\"" + this.strIS_DIFC_Entity + "\",";
+                result += "\"" + this.strIS_SYVETIA_Entity + "\",";
                 result += "\"" + this.strEntity_Name + "\",";
                 result += "\"" + this.strPO_Postcode + "\",";
                 result += "\"" + this.strFund_orgin + "\",";
@@ -530,13 +529,13 @@ namespace UBODataManager
                                     this.strAmendment = strValue;
                                     break;
                                 case "quatefenid":
-                                    this.strQuatefenID = strValue;
+                                    this.strGalaxkeyID = strValue;
                                     break;
                                 case "quatefenremarks":
-                                    this.strQuatefenRemarks = strValue;
+                                    this.strGalaxkeyRemarks = strValue;
                                     break;
                                 case "quatefenstatus":
-                                    this.strQuatefenStatus = strValue;
+                                    this.strGalaxkeyStatus = strValue;
                                     break;
                                 case "benefits":
                                     this.strBenefits = strValue;
@@ -602,7 +601,7 @@ namespace UBODataManager
                                     this.strRegulator_name = strValue;
                                     break;
                                 case "is_difc_entity":
-                                    this.strIS_DIFC_Entity = strValue;
+                                    this.strIS_SYVETIA_Entity = strValue;
                                     break;
                                 case "entity_name":
                                     this.strEntity_Name = strValue;
