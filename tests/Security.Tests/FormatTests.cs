@@ -162,6 +162,15 @@ namespace Security.Tests
             return objRecord;
         }
 
+        //As the portal configures users: the UBO admin first (which makes the configuration row), then the users under that row's id
+        public static void fnConfigure(DataManager objManager, string strRequester, params string[] arrApprovers)
+        {
+            Assert.True(objManager.fnSetUBOAdmin("admin@example.com", 0));
+            UBOconfigurations objConfig = fnNewConfig(strRequester, arrApprovers);
+            objConfig.Id = objManager.fnGetUBOConfugrations().Id;
+            Assert.True(objManager.fnSetUBOConfigurations(objConfig, "admin@example.com", null, null, null, null));
+        }
+
         public static UBOconfigurations fnNewConfig(string strRequester, params string[] arrApprovers)
         {
             UBOconfigurations objConfig = new UBOconfigurations();

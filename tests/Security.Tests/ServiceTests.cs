@@ -135,8 +135,7 @@ namespace Security.Tests
 
         void fnConfigureUsers()
         {
-            DataManager objManager = new DataManager(Source, Secured);
-            Assert.True(objManager.fnSetUBOConfigurations(TestData.fnNewConfig(m_strUserOne, m_strUserTwo), "admin@example.com", null, null, null, null));
+            TestData.fnConfigure(new DataManager(Source, Secured), m_strUserOne, m_strUserTwo);
         }
 
         void fnAddSourceRow(string strSFID, string strGivenName, string strFamilyName)

@@ -1883,7 +1883,7 @@ namespace UBODataManager
                                         if (objFileTwo.fnRestoreFromBuffer(strIdentity, strPrivKey) == 0)
                                         {
                                             strRestoredData = System.Text.Encoding.UTF8.GetString(objFileTwo.OutputData);
-
+                                            return strRestoredData;
                                         }
                                         else
                                         {
@@ -2331,7 +2331,7 @@ namespace UBODataManager
                                         {
                                             if (strOperator.Equals("AND", StringComparison.OrdinalIgnoreCase))
                                             {
-                                                if (!bResOfTree)
+                                                if (!bResOfTree && i > 0)
                                                 {
                                                     bResOfTree = false;
                                                     bResult = false;
