@@ -256,18 +256,8 @@ namespace Security.Tests
 
         public void Dispose()
         {
-            foreach (Process objProcess in new[] { m_objService, m_objMailServer })
-            {
-                try
-                {
-                    if (objProcess != null && !objProcess.HasExited)
-                    {
-                        objProcess.Kill();
-                        objProcess.WaitForExit(10000);
-                    }
-                }
-                catch (Exception) { }
-            }
+            StandIns.fnKill(m_objService);
+            StandIns.fnKill(m_objMailServer);
         }
     }
 }

@@ -168,20 +168,22 @@ namespace Security.Tests
             }
         }
 
+        public static void fnKill(Process objProcess)
+        {
+            try
+            {
+                if (objProcess != null && !objProcess.HasExited)
+                {
+                    objProcess.Kill();
+                    objProcess.WaitForExit(10000);
+                }
+            }
+            catch (Exception) { }
+        }
+
         public void Dispose()
         {
-            foreach (Process objProcess in m_lstProcesses)
-            {
-                try
-                {
-                    if (!objProcess.HasExited)
-                    {
-                        objProcess.Kill();
-                        objProcess.WaitForExit(10000);
-                    }
-                }
-                catch (Exception) { }
-            }
+            m_lstProcesses.ForEach(fnKill);
             try
             {
                 Directory.Delete(TempFolder, true);
