@@ -25,7 +25,7 @@ namespace Security.Tests
             objConfig.strDailyReportTime = "06:30";
             Assert.True(objConfig.SaveConfigurations());
 
-            string strFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Galaxkey" + "\\EvreLor.dat";
+            string strFile = StandIns.BasePath + "\\EvreLor.dat";
             string strStored = File.ReadAllText(strFile);
             Assert.DoesNotContain("smtp-secret", strStored);
             Assert.DoesNotContain("<config>", strStored);

@@ -239,7 +239,7 @@ namespace Security.Tests
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             //no backup in the secure configuration yet: the emergency file that fnGenerateNewPair wrote
-            string strEmergency = File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Galaxkey" + "\\_backup.dat");
+            string strEmergency = File.ReadAllText(StandIns.BasePath + "\\_backup.dat");
             Assert.Equal(strEmergency, fnManager().SecureConfigBkup());
             Assert.Contains("<pvt_user2>", Encoding.UTF8.GetString(Convert.FromBase64String(strEmergency)));
 

@@ -16,8 +16,7 @@ namespace Security.Tests
     public class ServiceTests : IDisposable
     {
         const string SF_KEY = "0123456789abcdef";
-        static readonly string BASE_PATH = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\" + "Galaxkey";
-        static readonly string LOG_FILE = BASE_PATH + "\\Logs\\EvreLor.log";
+        static readonly string LOG_FILE = StandIns.BasePath + "\\Logs\\EvreLor.log";
 
         readonly StandIns m_objStandIns;
         readonly string m_strFolder;
@@ -169,8 +168,8 @@ namespace Security.Tests
             StandIns.fnWaitFor(() => !string.IsNullOrEmpty(fnSecureConfig()), 90, "no secure configuration; log: " + fnLog());
             fnStopService();
 
-            Assert.Equal(File.ReadAllText(Path.Combine(m_objStandIns.KeyFolder, m_strUserOne + ".public.xml")), File.ReadAllText(Path.Combine(BASE_PATH, "Identities", m_strUserOne + ".xml")));
-            Assert.True(File.Exists(Path.Combine(BASE_PATH, "Identities", m_strUserTwo + ".xml")));
+            Assert.Equal(File.ReadAllText(Path.Combine(m_objStandIns.KeyFolder, m_strUserOne + ".public.xml")), File.ReadAllText(Path.Combine(StandIns.BasePath, "Identities", m_strUserOne + ".xml")));
+            Assert.True(File.Exists(Path.Combine(StandIns.BasePath, "Identities", m_strUserTwo + ".xml")));
             string strSecureXml = Encoding.UTF8.GetString(Convert.FromBase64String(fnSecureConfig()));
             foreach (string strNode in new[] { "pvt_user1", "pvt_user2", "public_user1", "public_user2" })
             {

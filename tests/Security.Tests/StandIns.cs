@@ -19,6 +19,8 @@ namespace Security.Tests
     public class StandIns : IDisposable
     {
         public static readonly string RepoRoot = fnFindRepoRoot();
+        //Where the service and the library keep their files (Utility.fnGetAppBasePath)
+        public static readonly string BasePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\" + "Galaxkey";
         public readonly string TempFolder = Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid().ToString("N"));
         public int SqlPort;
         public int KeyPort;
