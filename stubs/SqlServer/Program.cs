@@ -71,8 +71,7 @@ class Program
 
 class TdsSession
 {
-    const byte TYPE_INTN = 0x26, TYPE_BITN = 0x68, TYPE_FLTN = 0x6D, TYPE_DATETIMN = 0x6F, TYPE_GUID = 0x24;
-    const byte TYPE_NVARCHAR = 0xE7, TYPE_NCHAR = 0xEF, TYPE_VARCHAR = 0xA7, TYPE_CHAR = 0xAF, TYPE_VARBINARY = 0xA5, TYPE_NTEXT = 0x63;
+    const byte TYPE_INTN = 0x26, TYPE_DATETIMN = 0x6F, TYPE_NVARCHAR = 0xE7, TYPE_VARCHAR = 0xA7;
     static readonly byte[] COLLATION = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
     static readonly DateTime SQL_EPOCH = new DateTime(1900, 1, 1);
 
@@ -337,16 +336,14 @@ class TdsSession
         fnSend(fnExecute(Convert.ToString(lstParams[0].Value), dictParams, true));
     }
 
+    //The parameter types the product sends: INT and BIGINT (INTN), DATETIME (DATETIMN), VARCHAR and NVARCHAR (also MAX, in PLP chunks), and NULL
     static object fnReadValue(BinaryReader objReader)
     {
         byte nType = objReader.ReadByte();
         switch (nType)
         {
             case TYPE_INTN:
-            case TYPE_BITN:
-            case TYPE_FLTN:
             case TYPE_DATETIMN:
-            case TYPE_GUID:
                 {
                     objReader.ReadByte(); //max length
                     int nLength = objReader.ReadByte();
@@ -354,30 +351,15 @@ class TdsSession
                     byte[] arrValue = objReader.ReadBytes(nLength);
                     if (nType == TYPE_DATETIMN)
                     {
-                        if (nLength == 4)
-                        {
-                            return SQL_EPOCH.AddDays(BitConverter.ToUInt16(arrValue, 0)).AddMinutes(BitConverter.ToUInt16(arrValue, 2));
-                        }
                         return SQL_EPOCH.AddDays(BitConverter.ToInt32(arrValue, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(arrValue, 4) * 10 / 3.0));
                     }
-                    if (nType == TYPE_FLTN) return nLength == 4 ? BitConverter.ToSingle(arrValue, 0) : BitConverter.ToDouble(arrValue, 0);
-                    if (nType == TYPE_GUID) return new Guid(arrValue).ToString();
-                    switch (nLength)
-                    {
-                        case 1: return (long)arrValue[0];
-                        case 2: return (long)BitConverter.ToInt16(arrValue, 0);
-                        case 4: return (long)BitConverter.ToInt32(arrValue, 0);
-                        default: return BitConverter.ToInt64(arrValue, 0);
-                    }
+                    return nLength == 4 ? BitConverter.ToInt32(arrValue, 0) : BitConverter.ToInt64(arrValue, 0);
                 }
             case TYPE_NVARCHAR:
-            case TYPE_NCHAR:
             case TYPE_VARCHAR:
-            case TYPE_CHAR:
-            case TYPE_VARBINARY:
                 {
                     ushort nMax = objReader.ReadUInt16();
-                    if (nType != TYPE_VARBINARY) objReader.ReadBytes(5); //collation
+                    objReader.ReadBytes(5); //collation
                     byte[] arrValue;
                     if (nMax == 0xFFFF)
                     {
@@ -388,25 +370,12 @@ class TdsSession
                         ushort nLength = objReader.ReadUInt16();
                         arrValue = nLength == 0xFFFF ? null : objReader.ReadBytes(nLength);
                     }
-                    return fnDecodeText(nType, arrValue);
-                }
-            case TYPE_NTEXT:
-                {
-                    objReader.ReadInt32();
-                    objReader.ReadBytes(5);
-                    int nLength = objReader.ReadInt32();
-                    return fnDecodeText(TYPE_NVARCHAR, nLength == -1 ? null : objReader.ReadBytes(nLength));
+                    if (arrValue == null) return DBNull.Value;
+                    return nType == TYPE_NVARCHAR ? Encoding.Unicode.GetString(arrValue) : Encoding.Latin1.GetString(arrValue);
                 }
             default:
                 throw new NotSupportedException("parameter type 0x" + nType.ToString("X2"));
         }
-    }
-
-    static object fnDecodeText(byte nType, byte[] arrValue)
-    {
-        if (arrValue == null) return DBNull.Value;
-        if (nType == TYPE_VARBINARY) return arrValue;
-        return nType == TYPE_NVARCHAR || nType == TYPE_NCHAR ? Encoding.Unicode.GetString(arrValue) : Encoding.Latin1.GetString(arrValue);
     }
 
     static byte[] fnReadPlp(BinaryReader objReader)
