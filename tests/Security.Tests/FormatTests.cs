@@ -36,6 +36,14 @@ namespace Security.Tests
             Assert.Equal(42, objLoaded.nFrequency);
             Assert.False(objLoaded.bUseSSL);
 
+            //a malformed settings file given to EvreLor.exe leaves EvreLor.dat as it was
+            string strBadFile = Path.GetTempFileName();
+            File.WriteAllText(strBadFile, "<config><nfreq>abc</nfreq>");
+            System.Diagnostics.Process objWrite = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvreLor.exe") + "\" \"" + strBadFile + "\"") { UseShellExecute = false });
+            Assert.True(objWrite.WaitForExit(60000));
+            Assert.NotEqual(0, objWrite.ExitCode);
+            Assert.Equal(strStored, File.ReadAllText(strFile));
+
             //numbers and flags that do not parse fall back to their defaults
             EvreLor.VaultServiceConfig objBad = new EvreLor.VaultServiceConfig();
             objBad.SetXML("<config><nfreq>often</nfreq><smtp_port>x</smtp_port><use_ssl>maybe</use_ssl></config>");

@@ -251,6 +251,7 @@ namespace Security.Tests
             Assert.Matches(">Error Records</td><td[^>]*>1<", strMail);
             Assert.Matches(">Processed Records</td><td[^>]*>2<", strMail);
             Assert.Matches(">Inserted Records</td><td[^>]*>0<", strMail);
+            Assert.DoesNotContain("$WEBURL$", strMail);
         }
 
         public void Dispose()

@@ -39,7 +39,11 @@ namespace EvreLor
                 return;
             }
             VaultServiceConfig objConfigMgr = new VaultServiceConfig();
-            objConfigMgr.SetXML(System.IO.File.ReadAllText(args[0]));
+            if (!objConfigMgr.SetXML(System.IO.File.ReadAllText(args[0])))
+            {
+                Console.Error.WriteLine("The settings in " + args[0] + " could not be read; EvreLor.dat is left as it was.");
+                Environment.Exit(1);
+            }
             objConfigMgr.SaveConfigurations();
         }
 
@@ -619,7 +623,7 @@ namespace EvreLor
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { status = false; }
             return status;
         }
 
