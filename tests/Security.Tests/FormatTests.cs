@@ -39,9 +39,7 @@ namespace Security.Tests
             //a malformed settings file given to EvreLor.exe leaves EvreLor.dat as it was
             string strBadFile = Path.GetTempFileName();
             File.WriteAllText(strBadFile, "<config><nfreq>abc</nfreq>");
-            System.Diagnostics.Process objWrite = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvreLor.exe") + "\" \"" + strBadFile + "\"") { UseShellExecute = false });
-            Assert.True(objWrite.WaitForExit(60000));
-            Assert.NotEqual(0, objWrite.ExitCode);
+            Assert.NotEqual(0, StandIns.fnSaveSettings(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvreLor.exe"), strBadFile));
             Assert.Equal(strStored, File.ReadAllText(strFile));
 
             //numbers and flags that do not parse fall back to their defaults

@@ -77,8 +77,7 @@ namespace Security.Tests
             objSettings.strDailyReportTime = strReportTime;
             string strSettings = Path.Combine(m_strFolder, "settings.xml");
             File.WriteAllText(strSettings, objSettings.fnGetXML());
-            Process objWrite = Process.Start(new ProcessStartInfo("mono", "\"" + strExe + "\" \"" + strSettings + "\"") { UseShellExecute = false });
-            Assert.True(objWrite.WaitForExit(60000));
+            Assert.Equal(0, StandIns.fnSaveSettings(strExe, strSettings));
 
             File.Delete(LOG_FILE);
             ProcessStartInfo objInfo = new ProcessStartInfo("mono-service", "--no-daemon -l:\"" + Path.Combine(m_strFolder, "lock") + "\" \"" + strExe + "\"");

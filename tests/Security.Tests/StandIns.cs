@@ -170,6 +170,14 @@ namespace Security.Tests
             }
         }
 
+        //As the settings are written: "mono EvreLor.exe <settings.xml>"; returns its exit status
+        public static int fnSaveSettings(string strExe, string strSettingsFile)
+        {
+            Process objWrite = Process.Start(new ProcessStartInfo("mono", fnQuote(strExe) + " " + fnQuote(strSettingsFile)) { UseShellExecute = false });
+            Assert.True(objWrite.WaitForExit(60000));
+            return objWrite.ExitCode;
+        }
+
         public static void fnKill(Process objProcess)
         {
             try
