@@ -139,6 +139,10 @@ namespace Security.Tests
             Assert.Equal(strValues, arrLines[1]);
             Assert.Equal(arrLines[0].Split(',').Length, strValues.Split(',').Length);
             Assert.StartsWith("\"Mrs\",\"Female\",\"Amina\",\"Haddad\",", strValues);
+
+            //a double quote inside a value is doubled, so the value stays one column
+            objRecord.strGivenName = "Amina \"Ami\"";
+            Assert.StartsWith("\"Mrs\",\"Female\",\"Amina \"\"Ami\"\"\",\"Haddad\",", objRecord.getCSV(false));
         }
 
         [Fact]

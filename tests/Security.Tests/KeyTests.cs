@@ -143,6 +143,11 @@ namespace Security.Tests
             List<UBOSecuredData> lstFound = fnManager().fnSearchInSecuredRecords("nasser", Key(U1)[0], Key(U2)[0], "", U1, U2);
             Assert.Equal("sf-3", lstFound.Single().SFID);
             Assert.Empty(fnManager().fnSearchInSecuredRecords("nobody", Key(U1)[0], Key(U2)[0], "", U1, U2));
+
+            //a record that cannot be restored is passed over, the others are still exported and searched
+            StandIns.fnExecute(m_strSecured, "insert into ubo_secured_data (Name, GalaxkeyID, SFID, SecuredData, LastModified) values ('Damaged', 'gxk-4', 'sf-4', 'damaged', @p0)", DateTime.Now);
+            Assert.Equal(new[] { "sf-3", "sf-2", "sf-1" }, fnManager().fnGetDecryptedListForExport(Key(U1)[0], Key(U2)[0], U1, U2, "").Select(x => x.strSFID));
+            Assert.Equal("sf-3", fnManager().fnSearchInSecuredRecords("nasser", Key(U1)[0], Key(U2)[0], "", U1, U2).Single().SFID);
         }
 
         [Fact]

@@ -2579,10 +2579,13 @@ namespace UBODataManager
                                     uboSecData.LastModified = objReader.GetDateTime(objReader.GetOrdinal("LastModified"));
 
                                     UBOSFRecord uboRecord = this.fnRestoreRecord(strPrivateKeyUser1, strPrivateKeyUser2, uboSecData.SecuredData, strUserOneIdentity, strUserTwoIdentity);
-                                    uboRecord.strGalaxkeyID = uboSecData.GalaxkeyID;
-                                    uboRecord.strEncryptedRecordID = uboSecData.Id.ToString();
-                                    uboRecord.dtModifiedOn = uboSecData.LastModified;
-                                    lstRecords.Add(uboRecord);
+                                    if (uboRecord != null)
+                                    {
+                                        uboRecord.strGalaxkeyID = uboSecData.GalaxkeyID;
+                                        uboRecord.strEncryptedRecordID = uboSecData.Id.ToString();
+                                        uboRecord.dtModifiedOn = uboSecData.LastModified;
+                                        lstRecords.Add(uboRecord);
+                                    }
 
                                 }
                             }
@@ -4407,7 +4410,7 @@ namespace UBODataManager
 
                                     UBOSFRecord sfRecord = this.fnRestoreRecord(strPrivateKeyUser1, strPrivateKeyUser2, objSecDbRecord.SecuredData, strUserOneIdentity, strUserTwoIdentity);
 
-                                    if (sfRecord.fnHasValue(strSearchString))
+                                    if (sfRecord != null && sfRecord.fnHasValue(strSearchString))
                                     {
                                         lstRecords.Add(objSecDbRecord);
                                     }
