@@ -42,6 +42,20 @@ namespace Security.Tests
             Assert.NotEqual(0, StandIns.fnSaveSettings(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvreLor.exe"), strBadFile));
             Assert.Equal(strStored, File.ReadAllText(strFile));
 
+            //settings that cannot be written to EvreLor.dat make EvreLor.exe fail
+            string strSettingsFile = Path.GetTempFileName();
+            File.WriteAllText(strSettingsFile, objConfig.fnGetXML());
+            File.Delete(strFile);
+            Directory.CreateDirectory(strFile);
+            try
+            {
+                Assert.NotEqual(0, StandIns.fnSaveSettings(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EvreLor.exe"), strSettingsFile));
+            }
+            finally
+            {
+                Directory.Delete(strFile);
+            }
+
             //numbers and flags that do not parse fall back to their defaults
             EvreLor.VaultServiceConfig objBad = new EvreLor.VaultServiceConfig();
             objBad.SetXML("<config><nfreq>often</nfreq><smtp_port>x</smtp_port><use_ssl>maybe</use_ssl></config>");

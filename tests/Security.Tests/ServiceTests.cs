@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
 using UBODataManager;
 using Xunit;
@@ -154,16 +155,31 @@ namespace Security.Tests
         [Fact]
         public void S2_RunsAsAServiceAndStopsOnSigterm()
         {
+            fnConfigureUsers();
             fnStartService(true, "23:59");
-            StandIns.fnWaitFor(() => fnLog().Contains("Getting configurarions"), 60, "the worker loop did not run");
+            StandIns.fnWaitFor(() => fnLog().Contains("Securing record"), 60, "the worker loop did not run; log: " + fnLog());
+
+            //after an error in the loop it still waits nFrequency (1 s) before the next run
+            StandIns.fnExecute(Secured, "drop table ubo_config");
+            StandIns.fnWaitFor(() => fnLog().Contains("Exception in thread loop"), 60, "no error in the loop; log: " + fnLog());
+            Thread.Sleep(3000);
+            Assert.InRange(Regex.Matches(fnLog(), "Exception in thread loop").Count, 1, 5);
+            Assert.False(File.Exists(LOG_FILE + ".1"));
             fnStopService();
         }
 
         [Fact]
         public void S3_FirstRunFetchesPublicKeysAndCreatesTheSecureConfiguration()
         {
-            fnConfigureUsers();
+            //the portal sets the UBO admin first: with no users yet the service logs that it has no public keys
+            Assert.True(new DataManager(Source, Secured).fnSetUBOAdmin("admin@example.com", 0));
             fnStartService(true, "23:59");
+            StandIns.fnWaitFor(() => Regex.Matches(fnLog(), "Getting configurarions").Count >= 2, 60, "the worker loop did not run twice; log: " + fnLog());
+            Assert.Contains("Public keys not found", fnLog());
+            Assert.DoesNotContain("Exception in thread loop", fnLog());
+
+            //the users configured then are taken up by the running service
+            fnConfigureUsers();
             StandIns.fnWaitFor(() => !string.IsNullOrEmpty(fnSecureConfig()), 90, "no secure configuration; log: " + fnLog());
             fnStopService();
 
@@ -227,6 +243,11 @@ namespace Security.Tests
             fnAddSourceRow("sf-42", "Omar", "Haddad");
             fnStartService(false, "23:59");
             string strMail = fnWaitForMail("Record list Failed while securing data.");
+
+            //a failure mail that cannot be sent is logged
+            StandIns.fnKill(m_objMailServer);
+            fnAddSourceRow("sf-43", "Layla", "Nasser");
+            StandIns.fnWaitFor(() => fnLog().Contains("Exception in securing records"), 60, "mail failure not logged; log: " + fnLog());
             fnStopService();
 
             Assert.Contains("To: ops@example.com", strMail);

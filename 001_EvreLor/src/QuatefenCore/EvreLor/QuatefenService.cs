@@ -44,7 +44,11 @@ namespace EvreLor
                 Console.Error.WriteLine("The settings in " + args[0] + " could not be read; EvreLor.dat is left as it was.");
                 Environment.Exit(1);
             }
-            objConfigMgr.SaveConfigurations();
+            if (!objConfigMgr.SaveConfigurations())
+            {
+                Console.Error.WriteLine("The settings could not be saved to EvreLor.dat.");
+                Environment.Exit(1);
+            }
         }
 
         protected override void OnStart(string[] args)
@@ -84,10 +88,10 @@ namespace EvreLor
                 m_objEventLogger.fnLog("************************** Service Started ********************************", KEventLogger.INFORMATION);
                 while (!bStopService)
                 {
+                    //Get configurations
+                    VaultServiceConfig objConfigMgr = new VaultServiceConfig();
                     try
                     {
-                        //Get configurations
-                        VaultServiceConfig objConfigMgr = new VaultServiceConfig();
                         if (objConfigMgr.LoadConfigurations())
                         {
                             string strConfig = "Server = {0}; Database = {1}; User Id = {2};Password = {3};";
@@ -125,7 +129,7 @@ namespace EvreLor
                                 string strConfiguration = null;
                                 if (string.IsNullOrEmpty(objConfig.SecureConfig))
                                 {
-                                    if (!objConfig.UserOneIdentity.Equals(objConfiguration.UserOneIdentity) || !objConfig.UserTwoIdentity.Equals(objConfiguration.UserTwoIdentity))
+                                    if (!string.Equals(objConfig.UserOneIdentity, objConfiguration.UserOneIdentity) || !string.Equals(objConfig.UserTwoIdentity, objConfiguration.UserTwoIdentity))
                                     {
                                         objConfig = objConfiguration;
                                         m_objEventLogger.fnLog("Getting public keys for the first time for confiugured users. User 1: " + objConfig.UserOneIdentity + ", User 2: " + objConfig.UserTwoIdentity, KEventLogger.INFORMATION);
@@ -143,10 +147,17 @@ namespace EvreLor
                                         objUserTwoIdentity = objAsymm.fnGetPublicIdentity(objConfig.UserTwoIdentity, Utility.fnGetAppBasePath());
                                     }
 
-                                    m_objEventLogger.fnLog("Getting Secure config. User 1: " + objConfig.UserOneIdentity + ", User 2: " + objConfig.UserTwoIdentity, KEventLogger.INFORMATION);
-                                    m_objEventLogger.fnLog("User 1: " + objUserOneIdentity.m_strEmailId + ", User 2: " + objUserTwoIdentity.m_strEmailId, KEventLogger.INFORMATION);
+                                    if (objUserOneIdentity == null || objUserTwoIdentity == null)
+                                    {
+                                        m_objEventLogger.fnLog("Public keys not found for configured users. User 1: " + objConfig.UserOneIdentity + ", User 2: " + objConfig.UserTwoIdentity, KEventLogger.ERROR);
+                                    }
+                                    else
+                                    {
+                                        m_objEventLogger.fnLog("Getting Secure config. User 1: " + objConfig.UserOneIdentity + ", User 2: " + objConfig.UserTwoIdentity, KEventLogger.INFORMATION);
+                                        m_objEventLogger.fnLog("User 1: " + objUserOneIdentity.m_strEmailId + ", User 2: " + objUserTwoIdentity.m_strEmailId, KEventLogger.INFORMATION);
 
-                                    strConfiguration = uboDBMgr.fnGetSecureConfigrations(objUserOneIdentity.m_strKey, objUserTwoIdentity.m_strKey,objUserOneIdentity.m_strEmailId, objUserTwoIdentity.m_strEmailId);
+                                        strConfiguration = uboDBMgr.fnGetSecureConfigrations(objUserOneIdentity.m_strKey, objUserTwoIdentity.m_strKey,objUserOneIdentity.m_strEmailId, objUserTwoIdentity.m_strEmailId);
+                                    }
                                 }
                                 else
                                 {
@@ -206,6 +217,7 @@ namespace EvreLor
                     catch (Exception ex)
                     {
                         m_objEventLogger.fnLog("Exception in thread loop, exception : " + ex.Message, KEventLogger.INFORMATION);
+                        Thread.Sleep(objConfigMgr.nFrequency * 1000);
                     }
                 }
             }
@@ -409,7 +421,11 @@ namespace EvreLor
                     m_objEventLogger.fnLog("Failed to get records from DB, Error : " + uboDBMgr.Error, KEventLogger.ERROR);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                bStatus = false;
+                m_objEventLogger.fnLog("Exception in securing records, exception : " + ex.Message, KEventLogger.ERROR);
+            }
             return bStatus;
         }
 
@@ -678,7 +694,7 @@ namespace EvreLor
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { bStatus = false; }
             return bStatus;
         }
 
