@@ -47,7 +47,7 @@ namespace Security.Tests
             m_objMailServer = m_objStandIns.fnStart("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + m_nMailPort + " -c aiosmtpd.handlers.Mailbox \"" + m_strMailFolder + "\"", m_nMailPort);
 
             //a copy of the built service, its App.config pointing at this run's identity server
-            string strBuilt = Path.Combine(StandIns.RepoRoot, "001_EvreLor", "src", "QuatefenCore", "EvreLor", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
+            string strBuilt = Path.Combine(StandIns.RepoRoot, "EvreLor", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48");
             foreach (string strFile in Directory.GetFiles(strBuilt, "*", SearchOption.AllDirectories))
             {
                 string strTarget = Path.Combine(m_strFolder, strFile.Substring(strBuilt.Length + 1));

@@ -31,7 +31,7 @@ namespace Security.Tests
         {
             Directory.CreateDirectory(TempFolder);
             SqlPort = fnFreePort();
-            fnStart("dotnet", fnQuote(Path.Combine(RepoRoot, "stubs", "SqlServer", "bin", "SqlServer.dll")) + " " + SqlPort + " " + fnQuote(Path.Combine(TempFolder, "sql")) + " " + fnQuote(Path.Combine(RepoRoot, "002_UBODataManager", "db", "schema.sql")), SqlPort);
+            fnStart("dotnet", fnQuote(Path.Combine(RepoRoot, "stubs", "SqlServer", "bin", "SqlServer.dll")) + " " + SqlPort + " " + fnQuote(Path.Combine(TempFolder, "sql")) + " " + fnQuote(Path.Combine(RepoRoot, "UBODataManager", "db", "schema.sql")), SqlPort);
             KeyPort = fnFreePort();
             KeyFolder = Path.Combine(TempFolder, "keys");
             fnStart("dotnet", fnQuote(Path.Combine(RepoRoot, "stubs", "KeyServer", "bin", "KeyServer.dll")) + " " + KeyPort + " " + fnQuote(KeyFolder), KeyPort);
