@@ -293,29 +293,28 @@ namespace EvreLor
                 dictReport.Add("Inserted Records", strInsertedRecords);
 
                 string strEmailTemplate = Utility.fnGetEmailTemplate("NOTIFICATION");
-                string listOfFailedToImportRecords = "<table width=\"100%\" style=\"border:1px #202777 solid;cellpadding=0\">";
-                listOfFailedToImportRecords += "<tr>";
-                listOfFailedToImportRecords += "<td style=\"color:#FFFFFF;background-color:#202777;text-align:center;\">RECORD TYPE</td>";
-                listOfFailedToImportRecords += "<td style=\"color:#FFFFFF;background-color:#202777;text-align:center;\">COUNT</td>";
-                listOfFailedToImportRecords += "</tr><tbody>";
+                string strReportTable = "<table width=\"100%\" style=\"border:1px #202777 solid;cellpadding=0\">";
+                strReportTable += "<tr>";
+                strReportTable += "<td style=\"color:#FFFFFF;background-color:#202777;text-align:center;\">RECORD TYPE</td>";
+                strReportTable += "<td style=\"color:#FFFFFF;background-color:#202777;text-align:center;\">COUNT</td>";
+                strReportTable += "</tr><tbody>";
                 foreach (KeyValuePair<string, string> dictParams in dictReport)
                 {
-                    listOfFailedToImportRecords += "<tr><td style=\"text-align:center;\">";
-                    listOfFailedToImportRecords += dictParams.Key;
-                    listOfFailedToImportRecords += "</td><td style=\"text-align:center;\">";
-                    listOfFailedToImportRecords += dictParams.Value;
-                    listOfFailedToImportRecords += "</td></tr>";
+                    strReportTable += "<tr><td style=\"text-align:center;\">";
+                    strReportTable += dictParams.Key;
+                    strReportTable += "</td><td style=\"text-align:center;\">";
+                    strReportTable += dictParams.Value;
+                    strReportTable += "</td></tr>";
                 }
-                listOfFailedToImportRecords += "</tbody> </table>";
+                strReportTable += "</tbody> </table>";
 
                 StringBuilder strEmail = new StringBuilder("Hello , <br><br> Here is the daily UBO report : ");
-                strEmail = strEmail.Append(listOfFailedToImportRecords);
+                strEmail = strEmail.Append(strReportTable);
 
                 if (!string.IsNullOrEmpty(strEmailTemplate))
                 {
                     strEmail = new StringBuilder(strEmailTemplate.Replace("$MSG$", strEmail.ToString()));
                 }
-                string strStatus = string.Empty;
                 Utility.SendEmail(objConfigMgr, strEmail.ToString(), objConfigMgr.strNotificationEmail, "UBO Daily report");
 
             }
@@ -353,10 +352,7 @@ namespace EvreLor
                             if (!string.IsNullOrEmpty(strSecuredData))
                             {
                                 objDataToInsert = new UBODataManager.UBOSecuredData();
-                                Guid guidQuatefenID = Guid.NewGuid();
-                                string strQuatefenID = guidQuatefenID.ToString();
-
-                                objDataToInsert.GalaxkeyID = strQuatefenID;
+                                objDataToInsert.GalaxkeyID = Guid.NewGuid().ToString();
                                 objDataToInsert.Name = objRecord.strGivenName + " " + objRecord.strFamilyName;
                                 objDataToInsert.SFID = objRecord.strSFID;
                                 objDataToInsert.SecuredData = strSecuredData;
@@ -411,7 +407,6 @@ namespace EvreLor
 
                         if (objUBOconfigurations != null)
                         {
-                            string strStatus = string.Empty;
                             Utility.SendEmail(objConfigMgr, strEmail.ToString(), objConfigMgr.strNotificationEmail, "Record list Failed while securing data.");
                         }
                     }
