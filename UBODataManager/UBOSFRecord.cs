@@ -1,20 +1,7 @@
 using System;
-using System.Data.SqlClient;
 using System.Globalization;
-using System.Runtime.Serialization.Json;
-using ExcelDataReader;
-
-
-using System.Web;
-using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.Linq;
-using System.Xml.Xsl;
-using Newtonsoft.Json;
-
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Bson;
-using System.Data.SqlTypes;
 
 namespace UBODataManager
 {
