@@ -113,7 +113,7 @@ namespace UBODataManager
             string result = "";
             try
             {
-                result = (new System.Xml.Linq.XElement("ubo",
+                result = new XElement("ubo",
                                             new XElement("title", this.strTitle),
                                             new XElement("gender", this.strGender),
                                             new XElement("givenname", this.strGivenName),
@@ -146,8 +146,8 @@ namespace UBODataManager
                                             new XElement("relatedamendment", this.strRelatedAmendment),
                                             new XElement("companybp", this.strCompanyBP),
                                             new XElement("companyregno", this.strCompanyRegistrationNo),
-                                            new XElement("createdon", this.dtCreatedOn.ToString("dd/MM/yyyy HH:mm:ss")),
-                                            new XElement("modifiedon", this.dtModifiedOn.ToString("dd/MM/yyyy HH:mm:ss")),
+                                            new XElement("createdon", this.dtCreatedOn.ToString(Constants.DATE_FORMAT)),
+                                            new XElement("modifiedon", this.dtModifiedOn.ToString(Constants.DATE_FORMAT)),
                                             new XElement("middlename", strMiddlename),
                                             new XElement("formername", strFormername),
                                             new XElement("passport_date_of_issuance", strPassport_date_of_Issuance),
@@ -169,11 +169,11 @@ namespace UBODataManager
                                             new XElement("ubo_bpno", strUBOBPNumber),
                                             new XElement("bc_entity", strBCEntity),
                                             new XElement("id", strId),
-                                            new XElement("srcreationdate", SR_Creation_Date.ToString("dd/MM/yyyy HH:mm:ss")),
-                                            new XElement("srlastmodified", SR_LastModified.ToString("dd/MM/yyyy HH:mm:ss")),
-                                            new XElement("srsubmitteddate", SR_SubmittedDate.ToString("dd/MM/yyyy HH:mm:ss")),
+                                            new XElement("srcreationdate", SR_Creation_Date.ToString(Constants.DATE_FORMAT)),
+                                            new XElement("srlastmodified", SR_LastModified.ToString(Constants.DATE_FORMAT)),
+                                            new XElement("srsubmitteddate", SR_SubmittedDate.ToString(Constants.DATE_FORMAT)),
                                             new XElement("ubostatus", strUBOStatus),
-                                            new XElement("ubocreationdate", UBO_Creation_Date.ToString("dd/MM/yyyy HH:mm:ss")),
+                                            new XElement("ubocreationdate", UBO_Creation_Date.ToString(Constants.DATE_FORMAT)),
                                             new XElement("uboexemptreason", strUBO_ExemptReason),
                                             new XElement("ubocountry", strUBO_Country),
                                             new XElement("ubochangehhistory", strUBO_ChangeHistory),
@@ -189,9 +189,9 @@ namespace UBODataManager
                                             new XElement("additional_field_1", Additional_Field_1),
                                             new XElement("additional_field_2", Additional_Field_2),
                                             new XElement("additional_field_3", Additional_Field_3),
-                                            new XElement("additional_date_1", Additional_Date_1.ToString("dd/MM/yyyy HH:mm:ss")),
-                                            new XElement("additional_date_2", Additional_Date_2.ToString("dd/MM/yyyy HH:mm:ss")),
-                                            new XElement("additional_date_3", Additional_Date_3.ToString("dd/MM/yyyy HH:mm:ss")),
+                                            new XElement("additional_date_1", Additional_Date_1.ToString(Constants.DATE_FORMAT)),
+                                            new XElement("additional_date_2", Additional_Date_2.ToString(Constants.DATE_FORMAT)),
+                                            new XElement("additional_date_3", Additional_Date_3.ToString(Constants.DATE_FORMAT)),
                                             new XElement("additional_field_4", Additional_Field_4),
                                             new XElement("additional_field_5", Additional_Field_5),
                                             new XElement("additional_field_6", Additional_Field_6),
@@ -211,12 +211,11 @@ namespace UBODataManager
                                             new XElement("additional_field_20", Additional_Field_20),
                                             new XElement("additional_field_21", Additional_Field_21),
                                             new XElement("additional_field_22", Additional_Field_22),
-                                            new XElement("additional_field_23", Additional_Field_23))).ToString();
+                                            new XElement("additional_field_23", Additional_Field_23)).ToString();
             }
             catch (Exception ex)
             {
                 result = "";
-                string str2 = ex.Message;
             }
             return result;
         }
@@ -376,11 +375,11 @@ namespace UBODataManager
                 result += "\"" + fnCsvValue(this.strSFID) + "\",";
                 result += "\"" + fnCsvValue(this.strUBOBPNumber) + "\",";
                 result += "\"" + fnCsvValue(this.strBCEntity) + "\",";
-                result += "\"" + SR_Creation_Date.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
-                result += "\"" + SR_LastModified.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
-                result += "\"" + SR_SubmittedDate.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
+                result += "\"" + SR_Creation_Date.ToString(Constants.DATE_FORMAT) + "\",";
+                result += "\"" + SR_LastModified.ToString(Constants.DATE_FORMAT) + "\",";
+                result += "\"" + SR_SubmittedDate.ToString(Constants.DATE_FORMAT) + "\",";
                 result += "\"" + fnCsvValue(strUBOStatus) + "\",";
-                result += "\"" + UBO_Creation_Date.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
+                result += "\"" + UBO_Creation_Date.ToString(Constants.DATE_FORMAT) + "\",";
                 result += "\"" + fnCsvValue(strUBO_ExemptReason) + "\",";
                 result += "\"" + fnCsvValue(strUBO_Country) + "\",";
                 result += "\"" + fnCsvValue(strUBO_ChangeHistory) + "\",";
@@ -393,9 +392,9 @@ namespace UBODataManager
                 result += "\"" + fnCsvValue(Old_Passport_no) + "\",";
                 result += "\"" + fnCsvValue(Old_DOB) + "\",";
                 result += "\"" + fnCsvValue(Old_Email) + "\",";
-                result += "\"" + Additional_Date_1.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
-                result += "\"" + Additional_Date_2.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
-                result += "\"" + Additional_Date_3.ToString("dd/MM/yyyy HH:mm:ss") + "\",";
+                result += "\"" + Additional_Date_1.ToString(Constants.DATE_FORMAT) + "\",";
+                result += "\"" + Additional_Date_2.ToString(Constants.DATE_FORMAT) + "\",";
+                result += "\"" + Additional_Date_3.ToString(Constants.DATE_FORMAT) + "\",";
                 result += "\"" + fnCsvValue(Additional_Field_1) + "\",";
                 result += "\"" + fnCsvValue(Additional_Field_2) + "\",";
                 result += "\"" + fnCsvValue(Additional_Field_3) + "\",";
@@ -551,7 +550,7 @@ namespace UBODataManager
                                 case "createdon":
                                     try
                                     {
-                                        dtCreatedOn = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        dtCreatedOn = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -560,7 +559,7 @@ namespace UBODataManager
                                 case "modifiedon":
                                     try
                                     {
-                                        dtModifiedOn = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        dtModifiedOn = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -632,7 +631,7 @@ namespace UBODataManager
                                 case "srcreationdate":
                                     try
                                     {
-                                        SR_Creation_Date = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        SR_Creation_Date = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -641,7 +640,7 @@ namespace UBODataManager
                                 case "srlastmodified":
                                     try
                                     {
-                                        SR_LastModified = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        SR_LastModified = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -650,7 +649,7 @@ namespace UBODataManager
                                 case "srsubmitteddate":
                                     try
                                     {
-                                        SR_SubmittedDate = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        SR_SubmittedDate = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -662,7 +661,7 @@ namespace UBODataManager
                                 case "ubocreationdate":
                                     try
                                     {
-                                        UBO_Creation_Date = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        UBO_Creation_Date = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -707,7 +706,7 @@ namespace UBODataManager
                                 case "additional_date_1":
                                     try
                                     {
-                                        Additional_Date_1 = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        Additional_Date_1 = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -716,7 +715,7 @@ namespace UBODataManager
                                 case "additional_date_2":
                                     try
                                     {
-                                        Additional_Date_2 = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        Additional_Date_2 = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
@@ -725,7 +724,7 @@ namespace UBODataManager
                                 case "additional_date_3":
                                     try
                                     {
-                                        Additional_Date_3 = DateTime.ParseExact(strValue, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                        Additional_Date_3 = DateTime.ParseExact(strValue, Constants.DATE_FORMAT, CultureInfo.InvariantCulture);
                                     }
                                     catch (Exception)
                                     {
