@@ -1847,7 +1847,7 @@ namespace UBODataManager
                     GXK.GalaxkeyUser user = objFile.Users[0] as GXK.GalaxkeyUser;
                     foreach (var key in strPrivateKeyUser2)
                     {
-                        string[] strUserTwoIdentityArray = strUserTwoIdentity.Split(',').ToList().ToArray();
+                        string[] strUserTwoIdentityArray = strUserTwoIdentity.Split(',');
                         foreach (string itemTwo in strUserTwoIdentityArray)
                         {
                             strPrivKey = key;
@@ -2076,7 +2076,7 @@ namespace UBODataManager
 
         public string fnGetCountForDailyReport()
         {
-            string nCount = string.Empty;
+            string strDailyXml = string.Empty;
             try
             {
                 string strConnectionString = "";
@@ -2127,16 +2127,15 @@ namespace UBODataManager
 
                                 }
 
-                                string sXML = "<gwp><parameters>" + "<total_records>" + AllRecords + "</total_records>"
+                                strDailyXml = "<gwp><parameters>" + "<total_records>" + AllRecords + "</total_records>"
                                                                    + "<error_records>" + ErrorRecords + "</error_records>"
                                                                    + "<processed_records>" + ProcessedRecords + "</processed_records>"
                                                                    + "<inserted_records>" + InsertedRecords + "</inserted_records>"
                                                                    + "</parameters></gwp>";
-                                nCount = sXML;
                             }
                             else
                             {
-                                nCount = "";
+                                strDailyXml = "";
                             }
                         }
                     }
@@ -2144,10 +2143,10 @@ namespace UBODataManager
             }
             catch (Exception ex)
             {
-                nCount = "";
+                strDailyXml = "";
             }
 
-            return nCount;
+            return strDailyXml;
         }
 
         public List<UBOSFRecord> fnGetDecryptedList(string strPrivateKeyUser1, string strPrivateKeyUser2, string strUserOneIdentity, string strUserTwoIdentity, string strLength, int nStartLength, int nNumRecords, bool bFilterProvided, out int nTotalRecordCount, out string strEncRecordIDs, string strFilterJSON = "")
@@ -3040,12 +3039,11 @@ namespace UBODataManager
                 if(!string.IsNullOrEmpty(strRequesterEmail))
                 { 
                     string strCurrentConfig = this.fnGetExistsConfiguration();
-                    if (!string.IsNullOrEmpty(strCurrentConfig) && !string.IsNullOrEmpty(strCurrentConfig))
+                    if (!string.IsNullOrEmpty(strCurrentConfig))
                     {
                         System.Xml.XmlDocument xmlConfig = new System.Xml.XmlDocument();
                         xmlConfig.LoadXml(strCurrentConfig);
 
-                        System.Xml.XmlDocument xmlTemp = new System.Xml.XmlDocument();
                         System.Xml.XmlNode configNode = xmlConfig.SelectSingleNode("/configuration");
                         System.Xml.XmlNodeList singleConfigs = xmlConfig.SelectNodes("/configuration/config");
                         if (singleConfigs.Count > 0)
@@ -3400,14 +3398,13 @@ namespace UBODataManager
                         System.Xml.XmlDocument xmlConfig = new System.Xml.XmlDocument();
                         xmlConfig.LoadXml(strXMLs);
 
-                        System.Xml.XmlDocument xmlTemp = new System.Xml.XmlDocument();
                         System.Xml.XmlNode configNode = xmlConfig.SelectSingleNode("/configuration");
                         System.Xml.XmlNodeList singleConfigs = xmlConfig.SelectNodes("/configuration/config");
                         if (singleConfigs.Count > 0)
                         {
                             foreach (System.Xml.XmlNode conNode in singleConfigs)
                             {
-                                if (conNode.FirstChild.SelectSingleNode("requesteremail").FirstChild.Value == Convert.ToString(uboConfig.clsUBOConfig.clsObjRequester.RequesterEmail)
+                                if (conNode.FirstChild.SelectSingleNode("requesteremail").FirstChild.Value == uboConfig.clsUBOConfig.clsObjRequester.RequesterEmail
                                     && conNode.SelectSingleNode("breakglass").InnerText == Convert.ToString(uboConfig.clsUBOConfig.bBreakGlass))
                                 {
                                     configNode.RemoveChild(conNode);
@@ -3511,14 +3508,14 @@ namespace UBODataManager
                                         strSecureKeyUser1 = KSecure.SymmIOS.Encrypt(strSecureKeyUser1, Constants.CONFIG_AES);
                                         strSecureKeyUser2 = KSecure.SymmIOS.Encrypt(strSecureKeyUser2, Constants.CONFIG_AES);
 
-                                        string strSecureConfigNN = new System.Xml.Linq.XElement("secure_config",
+                                        string strSecureConfig = new System.Xml.Linq.XElement("secure_config",
                                                                                     new System.Xml.Linq.XElement("public_user1", strSecureKeyUser1),
                                                                                     new System.Xml.Linq.XElement("public_user2", strSecureKeyUser2),
                                                                                      new System.Xml.Linq.XElement("bkup", strBackupKP)
                                                                         ).ToString();
-                                        strSecureConfigNN = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(strSecureConfigNN));
+                                        strSecureConfig = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(strSecureConfig));
                                         bAllFine = true;
-                                        m_strSecureConfig = strSecureConfigNN;
+                                        m_strSecureConfig = strSecureConfig;
                                     }
                                 }
                             }
@@ -3627,7 +3624,6 @@ namespace UBODataManager
                         System.Xml.XmlDocument xmlConfig = new System.Xml.XmlDocument();
                         xmlConfig.LoadXml(strConfigMerged);
 
-                        System.Xml.XmlDocument xmlTemp = new System.Xml.XmlDocument();
                         System.Xml.XmlNode configNode = xmlConfig.SelectSingleNode("/configuration");
                         System.Xml.XmlNodeList singleConfigs = xmlConfig.SelectNodes("/configuration/config");
                         if (singleConfigs.Count > 0)
@@ -3635,7 +3631,7 @@ namespace UBODataManager
                             foreach (System.Xml.XmlNode conNode in singleConfigs)
                             {
                                 //Removing existing entity when the admin updates an entity.
-                                if (conNode.FirstChild.SelectSingleNode("requesteremail").FirstChild.Value == Convert.ToString(uboConfigNew.clsUBOConfig.clsObjRequester.RequesterEmail)
+                                if (conNode.FirstChild.SelectSingleNode("requesteremail").FirstChild.Value == uboConfigNew.clsUBOConfig.clsObjRequester.RequesterEmail
                                     && conNode.SelectSingleNode("breakglass").InnerText == Convert.ToString(uboConfigNew.clsUBOConfig.bBreakGlass))
                                 {
                                     configNode.RemoveChild(conNode);
@@ -4071,7 +4067,7 @@ namespace UBODataManager
 
         string fnGenerateNewPair(string strPublicKeyUser1, string strPublicKeyUser2, string strUserOneIdentity, string strUserTwoIdentity)
         {
-            string strSecureKeyUser1 = "";
+            string strSecureConfig = "";
 
             try
             {
@@ -4087,13 +4083,13 @@ namespace UBODataManager
                 string strpubTwo = "";
                 strpubOne = KSecure.SymmIOS.Encrypt(strPubKeyUser1, Constants.CONFIG_AES);
                 strpubTwo = KSecure.SymmIOS.Encrypt(strPubKeyUser2, Constants.CONFIG_AES);
-                strSecureKeyUser1 = new System.Xml.Linq.XElement("secure_config",
+                strSecureConfig = new System.Xml.Linq.XElement("secure_config",
                                                                     new System.Xml.Linq.XElement("pvt_user1", strprivOne),
                                                                     new System.Xml.Linq.XElement("pvt_user2", strprivTwo),
                                                                     new System.Xml.Linq.XElement("public_user1", strpubOne),
                                                                     new System.Xml.Linq.XElement("public_user2", strpubTwo)).ToString();
 
-                strSecureKeyUser1 = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(strSecureKeyUser1));
+                strSecureConfig = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(strSecureConfig));
 
                 string strPrPuKeyOne = KSecure.SymmIOS.Encrypt(strPrvKeyUser1, Constants.CONFIG_AES);
                 string strPrPuKeyTwo = KSecure.SymmIOS.Encrypt(strPrvKeyUser2, Constants.CONFIG_AES);
@@ -4109,11 +4105,11 @@ namespace UBODataManager
             }
             catch (Exception ex)
             {
-                strSecureKeyUser1 = "";
+                strSecureConfig = "";
                 m_strError = "Error while generating new key pair, error : " + ex.Message;
             }
 
-            return strSecureKeyUser1;
+            return strSecureConfig;
         }
 
         string fnDecryptSFString(string strKey, string strEncryptedString)
