@@ -31,7 +31,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L6_FidoKeys()
+        public void FidoKeys()
         {
             Assert.True(m_objManager.fnSetFidoConfig("a@example.com", "key-a", "xa", "ya"));
             Assert.True(m_objManager.fnSetFidoConfig("b@example.com", "key-b", "xb", "yb"));
@@ -49,7 +49,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L7_AuditTrail()
+        public void AuditTrail()
         {
             DateTime dtBefore = DateTime.UtcNow.AddMinutes(-1);
             Assert.True(m_objManager.fnAddAudit(new UBOAudit { Action = "Login", ActionBy = "alice@example.com", Details = "first" }));
@@ -71,7 +71,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L2_BrowseSecuredRecordsWithoutKeys()
+        public void BrowseSecuredRecordsWithoutKeys()
         {
             for (int i = 1; i <= 3; i++)
             {
@@ -97,7 +97,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L3_DailyCounts()
+        public void DailyCounts()
         {
             fnAddSourceRow("sf-1", "Error", DateTime.Now);
             fnAddSourceRow("sf-2", "Processed", DateTime.Now);
@@ -114,7 +114,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S4_UnprocessedRecordsDecryptedWithTheSFKey()
+        public void UnprocessedRecordsDecryptedWithTheSFKey()
         {
             fnAddSourceRow("sf-1", "Inserted", DateTime.Now, StandIns.fnSFEncrypt(SF_KEY, "Amina"), StandIns.fnSFEncrypt(SF_KEY, "P1234"));
             fnAddSourceRow("sf-2", "Inserted", DateTime.Now, StandIns.fnSFEncrypt(SF_KEY, "Omar"), "not encrypted");
@@ -139,7 +139,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S4_UpdateSecuredRecordsMarksTheSourceRows()
+        public void UpdateSecuredRecordsMarksTheSourceRows()
         {
             fnAddSourceRow("sf-1", "Inserted", DateTime.Now);
             fnAddSourceRow("sf-2", "Inserted", DateTime.Now);
@@ -163,7 +163,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L4_AdminAndConfigurationOnAnEmptyDatabase()
+        public void AdminAndConfigurationOnAnEmptyDatabase()
         {
             Assert.Null(m_objManager.fnGetUBOConfugrations());
             Assert.True(m_objManager.fnSetUBOAdmin("admin@example.com", 0));
@@ -186,7 +186,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L4_OldConfigurationFormatNamesBothUsers()
+        public void OldConfigurationFormatNamesBothUsers()
         {
             StandIns.fnExecute(m_strSecured, "insert into ubo_config (configurations) values (@p0)", "<config><user_one>one@example.com</user_one><user_two>two@example.com</user_two><authoriser>auth@example.com</authoriser></config>");
             UBOconfigurations objRead = m_objManager.fnGetUBOConfugrations();

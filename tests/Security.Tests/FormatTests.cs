@@ -10,7 +10,7 @@ namespace Security.Tests
     public class FormatTests
     {
         [Fact]
-        public void S1_SettingsKeptEncryptedInEvreLorDat()
+        public void SettingsKeptEncryptedInEvreLorDat()
         {
             EvreLor.VaultServiceConfig objConfig = new EvreLor.VaultServiceConfig();
             objConfig.strSourceServer = "127.0.0.1,1433";
@@ -65,7 +65,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L8_OldConfigurationXml()
+        public void OldConfigurationXml()
         {
             UBOconfigurations objConfig = new UBOconfigurations();
             objConfig.UserOneIdentity = "one@example.com";
@@ -90,7 +90,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L8_NewConfigurationXml()
+        public void NewConfigurationXml()
         {
             UBOconfigurations objConfig = TestData.fnNewConfig("req@example.com", "app1@example.com", "app2@example.com");
             objConfig.Id = 3;
@@ -115,7 +115,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L9_RecordXmlRoundTrip()
+        public void RecordXmlRoundTrip()
         {
             UBOSFRecord objRecord = TestData.fnNewRecord("sf-1", "Amina", "Haddad");
             objRecord.strGalaxkeyID = "gxk-1";
@@ -141,7 +141,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L9_CsvWithAndWithoutHeader()
+        public void CsvWithAndWithoutHeader()
         {
             UBOSFRecord objRecord = TestData.fnNewRecord("sf-1", "Amina", "Haddad");
             string strWithHeader = objRecord.getCSV(true);
@@ -160,7 +160,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L9_HasValueSearchesTheNamedFieldsOnly()
+        public void HasValueSearchesTheNamedFieldsOnly()
         {
             UBOSFRecord objRecord = TestData.fnNewRecord("sf-1", "Amina", "Al Haddad");
             Assert.True(objRecord.fnHasValue("haddad"));

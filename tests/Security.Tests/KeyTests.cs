@@ -91,7 +91,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L1_RestoreRecordWithBothUsersKeys()
+        public void RestoreRecordWithBothUsersKeys()
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             UBOSFRecord objRecord = fnRead(U1, U2);
@@ -105,7 +105,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L1_DecryptedListWithAndWithoutFilter()
+        public void DecryptedListWithAndWithoutFilter()
         {
             fnSecuredStore(fnThreeRecords());
             int nTotal;
@@ -134,7 +134,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L1_ExportAndSearch()
+        public void ExportAndSearch()
         {
             fnSecuredStore(fnThreeRecords());
             Assert.Equal(new[] { "sf-3", "sf-1" }, fnManager().fnGetDecryptedListForExport(Key(U1)[0], Key(U2)[0], U1, U2, "1, 3,").Select(x => x.strSFID));
@@ -151,7 +151,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L4_NewUsersReadTheRecordsAfterReconfiguration()
+        public void NewUsersReadTheRecordsAfterReconfiguration()
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             UBOconfigurations objNew = TestData.fnNewConfig("new1@example.com", "new2@example.com");
@@ -170,7 +170,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L4_SetConfigurationsNewWithSeveralApprovers()
+        public void SetConfigurationsNewWithSeveralApprovers()
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             UBOconfigurations objNew = TestData.fnNewConfig(U1, U2, "three@example.com");
@@ -190,7 +190,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L4_BramezaAddReplaceAndRemoveRequesterConfiguration()
+        public void BramezaAddReplaceAndRemoveRequesterConfiguration()
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             Dictionary<string, string> dictPublic = new[] { U1, U2, "req2@example.com", "app2@example.com", "app3@example.com" }.ToDictionary(x => x, x => Key(x)[1]);
@@ -220,7 +220,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L4_RemoveConfigurationAndCheckRequester()
+        public void RemoveConfigurationAndCheckRequester()
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             Dictionary<string, string> dictPublic = new[] { U1, U2, "req2@example.com", "app2@example.com" }.ToDictionary(x => x, x => Key(x)[1]);
@@ -240,7 +240,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void L5_SecureConfigurationBackupAndRestore()
+        public void SecureConfigurationBackupAndRestore()
         {
             fnSecuredStore(TestData.fnNewRecord("sf-1", "Amina", "Haddad"));
             //no backup in the secure configuration yet: the emergency file that fnGenerateNewPair wrote

@@ -153,7 +153,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S2_RunsAsAServiceAndStopsOnSigterm()
+        public void RunsAsAServiceAndStopsOnSigterm()
         {
             fnConfigureUsers();
             fnStartService(true, "23:59");
@@ -169,7 +169,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S3_FirstRunFetchesPublicKeysAndCreatesTheSecureConfiguration()
+        public void FirstRunFetchesPublicKeysAndCreatesTheSecureConfiguration()
         {
             //the portal sets the UBO admin first: with no users yet the service logs that it has no public keys
             Assert.True(new DataManager(Source, Secured).fnSetUBOAdmin("admin@example.com", 0));
@@ -193,7 +193,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S4_SecuresNewRecordsForBothUsers()
+        public void SecuresNewRecordsForBothUsers()
         {
             fnConfigureUsers();
             fnAddSourceRow("sf-1", StandIns.fnSFEncrypt(SF_KEY, "Amina"), StandIns.fnSFEncrypt(SF_KEY, "Haddad"));
@@ -220,7 +220,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S4_OldRecordsModeSecuresPlainRecords()
+        public void OldRecordsModeSecuresPlainRecords()
         {
             fnConfigureUsers();
             fnAddSourceRow("sf-1", "Amina", "Haddad");
@@ -234,7 +234,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S5_RecordsThatCannotBeSecuredAreMailed()
+        public void RecordsThatCannotBeSecuredAreMailed()
         {
             fnConfigureUsers();
             string strBroken = "<secure_config><pvt_user1>x</pvt_user1><pvt_user2>x</pvt_user2><public_user1>unreadable</public_user1><public_user2>unreadable</public_user2></secure_config>";
@@ -259,7 +259,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void S6_DailyReportIsMailed()
+        public void DailyReportIsMailed()
         {
             StandIns.fnExecute(Source, "insert into ubo_data (SF_Id, galaxystatus, SR_Last_Modified) values ('sf-1', 'Processed', @p0), ('sf-2', 'Error', @p0), ('sf-3', 'Processed', @p0), ('sf-4', 'Processed', @p1)", DateTime.Now, DateTime.Now.AddDays(-2));
             fnStartService(true, "00:00");
