@@ -4126,8 +4126,8 @@ namespace UBODataManager
                     byte[] arrData = Convert.FromBase64String(strEncryptedString);
                     Array.Copy(arrData, 0, arrIV, 0, arrIV.Length);
 
-                    byte[] arrEncr = new byte[arrData.Length - 16];
-                    Array.Copy(arrData, 16, arrEncr, 0, arrEncr.Length);
+                    byte[] arrEncr = new byte[arrData.Length - arrIV.Length];
+                    Array.Copy(arrData, arrIV.Length, arrEncr, 0, arrEncr.Length);
 
                     using (AesManaged aes = new AesManaged())
                     {
