@@ -2068,7 +2068,7 @@ namespace UBODataManager
             }
             catch (Exception ex)
             {
-
+                m_strError = ex.Message;
             }
 
             return nCount;
@@ -2143,6 +2143,7 @@ namespace UBODataManager
             }
             catch (Exception ex)
             {
+                m_strError = ex.Message;
                 strDailyXml = "";
             }
 
@@ -2703,86 +2704,88 @@ namespace UBODataManager
                 }
                 else
                 {
-                    System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(strConnectionString);
-                    connection.Open();
-
-                    using (System.Data.SqlClient.SqlCommand objCommand = new System.Data.SqlClient.SqlCommand("SELECT * FROM ubo_config order by config_id desc", connection))
+                    using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(strConnectionString))
                     {
-                        using (System.Data.SqlClient.SqlDataReader objReader = objCommand.ExecuteReader())
+                        connection.Open();
+
+                        using (System.Data.SqlClient.SqlCommand objCommand = new System.Data.SqlClient.SqlCommand("SELECT * FROM ubo_config order by config_id desc", connection))
                         {
-                            if (objReader != null)
+                            using (System.Data.SqlClient.SqlDataReader objReader = objCommand.ExecuteReader())
                             {
-                                while (objReader.Read())
+                                if (objReader != null)
                                 {
-                                    uboConfig = new UBOconfigurations();
-
-                                    string strConfig = objReader["configurations"].ToString();
-                                    string strConfigPlain = strConfig;
-                                    string strAdmin = objReader["ubo_admin"].ToString();
-                                    string strAdminPlain = strAdmin;
-                                    int nConfigID = (int)objReader["config_id"];
-                                    KSecure.SymmIOS.Decrypt(strConfig, Constants.CONFIG_AES, ref strConfigPlain);
-                                    KSecure.SymmIOS.Decrypt(strAdmin, Constants.CONFIG_AES, ref strAdminPlain);
-
-                                    uboConfig.UBOAdminIdentity = strAdminPlain;
-                                    uboConfig.Id = nConfigID;
-
-                                    if (!string.IsNullOrEmpty(strConfigPlain))
+                                    while (objReader.Read())
                                     {
-                                        System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
-                                        xDoc.LoadXml(strConfigPlain);
-                                        if (xDoc.SelectNodes("/config/user_one").Count > 0)
+                                        uboConfig = new UBOconfigurations();
+
+                                        string strConfig = objReader["configurations"].ToString();
+                                        string strConfigPlain = strConfig;
+                                        string strAdmin = objReader["ubo_admin"].ToString();
+                                        string strAdminPlain = strAdmin;
+                                        int nConfigID = (int)objReader["config_id"];
+                                        KSecure.SymmIOS.Decrypt(strConfig, Constants.CONFIG_AES, ref strConfigPlain);
+                                        KSecure.SymmIOS.Decrypt(strAdmin, Constants.CONFIG_AES, ref strAdminPlain);
+
+                                        uboConfig.UBOAdminIdentity = strAdminPlain;
+                                        uboConfig.Id = nConfigID;
+
+                                        if (!string.IsNullOrEmpty(strConfigPlain))
                                         {
-                                            UBOconfigurations tempConfig = new UBOconfigurations();
-                                            tempConfig.setXML(strConfigPlain);
-                                            UBOConfig objConfig = new UBOConfig();
-                                            if (uboConfig.lstUBOConfig == null)
+                                            System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
+                                            xDoc.LoadXml(strConfigPlain);
+                                            if (xDoc.SelectNodes("/config/user_one").Count > 0)
                                             {
-                                                uboConfig.lstUBOConfig = new List<UBOConfig>();
+                                                UBOconfigurations tempConfig = new UBOconfigurations();
+                                                tempConfig.setXML(strConfigPlain);
+                                                UBOConfig objConfig = new UBOConfig();
+                                                if (uboConfig.lstUBOConfig == null)
+                                                {
+                                                    uboConfig.lstUBOConfig = new List<UBOConfig>();
+                                                }
+                                                objConfig.clsObjRequester = new Requester();
+                                                objConfig.clsObjRequester.RequesterEmail = tempConfig.UserOneIdentity;
+                                                objConfig.clsObjRequester.RequesterPhone = tempConfig.UserOnePhone;
+
+                                                Approver appObj = new Approver();
+                                                appObj.ApproverEmail = tempConfig.UserTwoIdentity;
+                                                appObj.ApproverPhone = tempConfig.UserTwoPhone;
+
+                                                objConfig.objApprover = new List<Approver>();
+                                                objConfig.objApprover.Add(appObj);
+
+                                                Authoriser authObj = new Authoriser();
+                                                authObj.AuthoriserEmail = tempConfig.AuthoriserIdentity;
+                                                authObj.AuthoriserPhone = tempConfig.AuthoriserPhone;
+
+                                                objConfig.objAuthoriser = new List<Authoriser>();
+                                                objConfig.objAuthoriser.Add(authObj);
+
+                                                uboConfig.lstUBOConfig.Add(objConfig);
                                             }
-                                            objConfig.clsObjRequester = new Requester();
-                                            objConfig.clsObjRequester.RequesterEmail = tempConfig.UserOneIdentity;
-                                            objConfig.clsObjRequester.RequesterPhone = tempConfig.UserOnePhone;
+                                            else
+                                            {
 
-                                            Approver appObj = new Approver();
-                                            appObj.ApproverEmail = tempConfig.UserTwoIdentity;
-                                            appObj.ApproverPhone = tempConfig.UserTwoPhone;
+                                                uboConfig.setXML_New(strConfigPlain);
+                                            }
+                                            if (uboConfig.lstUBOConfig.Count > 0)
+                                            {
+                                                uboConfig.UserOneIdentity = uboConfig.lstUBOConfig[0].clsObjRequester.RequesterEmail;
+                                                uboConfig.UserTwoIdentity = string.Join(",", uboConfig.lstUBOConfig[0].objApprover.Select(x => x.ApproverEmail).Distinct());
+                                            }
+                                        }
 
-                                            objConfig.objApprover = new List<Approver>();
-                                            objConfig.objApprover.Add(appObj);
-
-                                            Authoriser authObj = new Authoriser();
-                                            authObj.AuthoriserEmail = tempConfig.AuthoriserIdentity;
-                                            authObj.AuthoriserPhone = tempConfig.AuthoriserPhone;
-
-                                            objConfig.objAuthoriser = new List<Authoriser>();
-                                            objConfig.objAuthoriser.Add(authObj);
-
-                                            uboConfig.lstUBOConfig.Add(objConfig);
+                                        if (objReader["secure_configurations"] != null)
+                                        {
+                                            m_strSecureConfig = objReader["secure_configurations"].ToString();
+                                            uboConfig.SecureConfig = m_strSecureConfig;
+                                            break;
+                                            //this will get the latest config
                                         }
                                         else
                                         {
-
-                                            uboConfig.setXML_New(strConfigPlain);
+                                            this.m_strError = "secure_configurations not found";
+                                            this.m_strLog = this.m_strLog + "\nError =  " + m_strError;
                                         }
-                                        if (uboConfig.lstUBOConfig.Count > 0)
-                                        {
-                                            uboConfig.UserOneIdentity = uboConfig.lstUBOConfig[0].clsObjRequester.RequesterEmail;
-                                            uboConfig.UserTwoIdentity = string.Join(",", uboConfig.lstUBOConfig[0].objApprover.Select(x => x.ApproverEmail).Distinct());
-                                        }
-                                    }
-
-                                    if (objReader["secure_configurations"] != null)
-                                    {
-                                        m_strSecureConfig = objReader["secure_configurations"].ToString();
-                                        uboConfig.SecureConfig = m_strSecureConfig;
-                                        break;
-                                        //this will get the latest config
-                                    }
-                                    else
-                                    {
-                                        this.m_strError = "secure_configurations not found";
-                                        this.m_strLog = this.m_strLog + "\nError =  " + m_strError;
                                     }
                                 }
                             }
@@ -2814,33 +2817,35 @@ namespace UBODataManager
                 }
                 else
                 {
-                    System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(strConnectionString);
-                    connection.Open();
-
-                    using (System.Data.SqlClient.SqlCommand objCommand = new System.Data.SqlClient.SqlCommand("SELECT * FROM ubo_config order by config_id desc", connection))
+                    using (System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(strConnectionString))
                     {
-                        using (System.Data.SqlClient.SqlDataReader objReader = objCommand.ExecuteReader())
-                        {
-                            if (objReader != null)
-                            {
-                                while (objReader.Read())
-                                {
-                                    string strConfig = objReader["configurations"].ToString();
-                                    string strConfigPlain = strConfig;
-                                    string strAdmin = objReader["ubo_admin"].ToString();
-                                    string strAdminPlain = strAdmin;
-                                    int nConfigID = (int)objReader["config_id"];
-                                    KSecure.SymmIOS.Decrypt(strConfig, Constants.CONFIG_AES, ref strConfigPlain);
-                                    KSecure.SymmIOS.Decrypt(strAdmin, Constants.CONFIG_AES, ref strAdminPlain);
+                        connection.Open();
 
-                                    if (string.IsNullOrEmpty(strConfigPlain))
+                        using (System.Data.SqlClient.SqlCommand objCommand = new System.Data.SqlClient.SqlCommand("SELECT * FROM ubo_config order by config_id desc", connection))
+                        {
+                            using (System.Data.SqlClient.SqlDataReader objReader = objCommand.ExecuteReader())
+                            {
+                                if (objReader != null)
+                                {
+                                    while (objReader.Read())
                                     {
-                                        break;
-                                    }
-                                    else
-                                    {
-                                        strExistingConfig = strConfigPlain;
-                                        break;
+                                        string strConfig = objReader["configurations"].ToString();
+                                        string strConfigPlain = strConfig;
+                                        string strAdmin = objReader["ubo_admin"].ToString();
+                                        string strAdminPlain = strAdmin;
+                                        int nConfigID = (int)objReader["config_id"];
+                                        KSecure.SymmIOS.Decrypt(strConfig, Constants.CONFIG_AES, ref strConfigPlain);
+                                        KSecure.SymmIOS.Decrypt(strAdmin, Constants.CONFIG_AES, ref strAdminPlain);
+
+                                        if (string.IsNullOrEmpty(strConfigPlain))
+                                        {
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            strExistingConfig = strConfigPlain;
+                                            break;
+                                        }
                                     }
                                 }
                             }

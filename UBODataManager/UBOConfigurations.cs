@@ -141,6 +141,7 @@ namespace UBODataManager
                     }
                     catch (Exception e)
                     {
+                        retValue = false;
                     }
                 }
 
@@ -273,6 +274,7 @@ namespace UBODataManager
                         }
                         catch (Exception e)
                         {
+                            retValue = false;
                         }
                     }
 
@@ -292,6 +294,7 @@ namespace UBODataManager
                         }
                         catch (Exception e)
                         {
+                            retValue = false;
                         }
 
 
@@ -312,6 +315,7 @@ namespace UBODataManager
                         }
                         catch (Exception e)
                         {
+                            retValue = false;
                         }
 
 

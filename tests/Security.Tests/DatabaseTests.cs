@@ -94,6 +94,12 @@ namespace Security.Tests
             Assert.Null(m_objManager.fnGetSelectedRecord("gxk-9"));
 
             Assert.Equal(3, m_objManager.fnGetEncryptedRecordCount());
+
+            //a count that fails says why
+            StandIns.fnExecute(m_strSecured, "drop table ubo_secured_data");
+            DataManager objBroken = new DataManager(m_strSource, m_strSecured);
+            Assert.Equal(0, objBroken.fnGetEncryptedRecordCount());
+            Assert.NotEmpty(objBroken.Error);
         }
 
         [Fact]
@@ -183,6 +189,14 @@ namespace Security.Tests
             Assert.Equal("", objRead.SecureConfig);
             Assert.Contains("<requesteremail>req@example.com</requesteremail>", m_objManager.fnGetExistsConfiguration());
             Assert.DoesNotContain("req@example.com", (string)StandIns.fnQuery(m_strSecured, "select configurations from ubo_config").Single()["configurations"]);
+
+            //each read gives its connection back: with a pool of one, reads in a row still get one
+            DataManager objOneConnection = new DataManager(m_strSource, m_strSecured + "Max Pool Size=1;Connect Timeout=5;");
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal("req@example.com", objOneConnection.fnGetUBOConfugrations().UserOneIdentity);
+                Assert.Contains("req@example.com", objOneConnection.fnGetExistsConfiguration());
+            }
         }
 
         [Fact]

@@ -87,6 +87,7 @@ namespace Security.Tests
             Assert.Equal(7, objRead.Id);
 
             Assert.False(new UBOconfigurations().setXML("not xml"));
+            Assert.False(new UBOconfigurations().setXML("<config><user_one>one@example.com</user_one><id>seven</id></config>"));
         }
 
         [Fact]
@@ -109,6 +110,10 @@ namespace Security.Tests
             Assert.True(objOne.bBreakGlass);
             Assert.True(objRead.BreakGlass);
             Assert.Equal(3, objRead.Id);
+
+            //an id or break-glass flag that does not parse is reported
+            Assert.False(new UBOconfigurations().setXML_New(objConfig.getXML_New().Replace("<id>3</id>", "<id>three</id>")));
+            Assert.False(new UBOconfigurations().setXML_New(objConfig.getXML_New().Replace("<breakglass>True</breakglass>", "<breakglass>yes</breakglass>")));
 
             //the form merged into an existing <configuration> is a bare <config>
             Assert.StartsWith("<config>", objConfig.getXML_New(true));
