@@ -20,7 +20,8 @@ namespace EvreLor
         IdentityManager idMgr = new IdentityManager();
 
         Thread m_ServiceThread = null;
-        bool bStopService = false;
+        volatile bool bStopService = false;
+        ManualResetEvent m_evtStop = new ManualResetEvent(false);
         DateTime scheduledTime = DateTime.Now;
 
         private System.ComponentModel.IContainer components = null;
@@ -59,6 +60,7 @@ namespace EvreLor
         protected override void OnStop()
         {
             bStopService = true;
+            m_evtStop.Set();
         }
 
         public void StartThread()
@@ -129,7 +131,7 @@ namespace EvreLor
                                 string strConfiguration = null;
                                 if (string.IsNullOrEmpty(objConfig.SecureConfig))
                                 {
-                                    if (!string.Equals(objConfig.UserOneIdentity, objConfiguration.UserOneIdentity) || !string.Equals(objConfig.UserTwoIdentity, objConfiguration.UserTwoIdentity))
+                                    if (objConfiguration != null && (!string.Equals(objConfig.UserOneIdentity, objConfiguration.UserOneIdentity) || !string.Equals(objConfig.UserTwoIdentity, objConfiguration.UserTwoIdentity)))
                                     {
                                         objConfig = objConfiguration;
                                         m_objEventLogger.fnLog("Getting public keys for the first time for confiugured users. User 1: " + objConfig.UserOneIdentity + ", User 2: " + objConfig.UserTwoIdentity, KEventLogger.INFORMATION);
@@ -212,16 +214,20 @@ namespace EvreLor
                             fnSendDailyReport();
                             scheduledTime = dtDailyReport.AddDays(1);
                         }
-                        Thread.Sleep(objConfigMgr.nFrequency * 1000);
+                        m_evtStop.WaitOne(objConfigMgr.nFrequency * 1000);
                     }
                     catch (Exception ex)
                     {
                         m_objEventLogger.fnLog("Exception in thread loop, exception : " + ex.Message, KEventLogger.INFORMATION);
-                        Thread.Sleep(objConfigMgr.nFrequency * 1000);
+                        m_evtStop.WaitOne(objConfigMgr.nFrequency * 1000);
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                //the worker has ended: stop the service rather than show it running and doing nothing
+                Stop();
+            }
         }
 
         void fnSendDailyReport()
@@ -640,7 +646,7 @@ namespace EvreLor
 
         public bool LoadConfigurations()
         {
-            bool bStatus = true;
+            bool bStatus = false;
             try
             {
                 string strFileName = Utility.fnGetAppBasePath().TrimEnd('\\') + "\\EvreLor.dat";
@@ -656,7 +662,7 @@ namespace EvreLor
                         if (!string.IsNullOrEmpty(strOutput))
                         {
                             //Set configurations
-                            SetXML(strOutput);
+                            bStatus = SetXML(strOutput);
                         }
                     }
                 }

@@ -56,6 +56,14 @@ namespace Security.Tests
                 Directory.Delete(strFile);
             }
 
+            //settings that are missing, cannot be decrypted or are not XML are not taken as loaded
+            Assert.False(new EvreLor.VaultServiceConfig().LoadConfigurations());
+            File.WriteAllText(strFile, "not encrypted");
+            Assert.False(new EvreLor.VaultServiceConfig().LoadConfigurations());
+            File.WriteAllText(strFile, KSecure.SymmIOS.Encrypt("<config>", KSecure.Constants.PASS));
+            Assert.False(new EvreLor.VaultServiceConfig().LoadConfigurations());
+            File.Delete(strFile);
+
             //numbers and flags that do not parse fall back to their defaults
             EvreLor.VaultServiceConfig objBad = new EvreLor.VaultServiceConfig();
             objBad.SetXML("<config><nfreq>often</nfreq><smtp_port>x</smtp_port><use_ssl>maybe</use_ssl></config>");

@@ -40,7 +40,7 @@ namespace Security.Tests
         string Source { get { return m_objStandIns.fnConnectionString(m_strSourceDB); } }
         string Secured { get { return m_objStandIns.fnConnectionString(m_strSecuredDB); } }
 
-        void fnStartService(bool bDecryptSource, string strReportTime)
+        void fnStartService(bool bDecryptSource, string strReportTime, int nFrequency = 1)
         {
             Directory.CreateDirectory(m_strFolder);
             m_nMailPort = StandIns.fnFreePort();
@@ -68,7 +68,7 @@ namespace Security.Tests
             objSettings.strSourceUsername = objSettings.strDestUsername = "sa";
             objSettings.strSourcePassword = objSettings.strDestPassword = "sa";
             objSettings.strSFKey = SF_KEY;
-            objSettings.nFrequency = 1;
+            objSettings.nFrequency = nFrequency;
             objSettings.strSMTPServer = "127.0.0.1";
             objSettings.nSMTPPort = m_nMailPort;
             objSettings.bUseSSL = false;
@@ -159,11 +159,12 @@ namespace Security.Tests
             fnStartService(true, "23:59");
             StandIns.fnWaitFor(() => fnLog().Contains("Securing record"), 60, "the worker loop did not run; log: " + fnLog());
 
-            //after an error in the loop it still waits nFrequency (1 s) before the next run
+            //configurations that cannot be read then leave the ones it has; it still waits nFrequency (1 s) before the next run
             StandIns.fnExecute(Secured, "drop table ubo_config");
-            StandIns.fnWaitFor(() => fnLog().Contains("Exception in thread loop"), 60, "no error in the loop; log: " + fnLog());
+            StandIns.fnWaitFor(() => fnLog().Contains("Failed to get secured configurations"), 60, "no failed run; log: " + fnLog());
             Thread.Sleep(3000);
-            Assert.InRange(Regex.Matches(fnLog(), "Exception in thread loop").Count, 1, 5);
+            Assert.InRange(Regex.Matches(fnLog(), "Failed to get secured configurations").Count, 1, 5);
+            Assert.DoesNotContain("Exception in thread loop", fnLog());
             Assert.False(File.Exists(LOG_FILE + ".1"));
             fnStopService();
         }
@@ -262,7 +263,8 @@ namespace Security.Tests
         public void DailyReportIsMailed()
         {
             StandIns.fnExecute(Source, "insert into ubo_data (SF_Id, galaxystatus, SR_Last_Modified) values ('sf-1', 'Processed', @p0), ('sf-2', 'Error', @p0), ('sf-3', 'Processed', @p0), ('sf-4', 'Processed', @p1)", DateTime.Now, DateTime.Now.AddDays(-2));
-            fnStartService(true, "00:00");
+            //a stop ends the wait of nFrequency (10 minutes) at once
+            fnStartService(true, "00:00", 600);
             string strMail = fnWaitForMail("UBO Daily report");
             fnStopService();
 
